@@ -1,6 +1,4 @@
 // The engine's part: builds the scene "Main" in code and runs it on standard input, one line per step (README).
-using System;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
