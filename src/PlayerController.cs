@@ -37,11 +37,13 @@ public class PlayerController : MonoBehaviour
     [SerializeField] bool hasFlipped;
     [SerializeField] bool isBoosting;
     [SerializeField] float currentSpeed;
+    float maxGlideForce;
 
     // Start is called before the first frame update
     void Start()
     {
         zRotation = transform.eulerAngles.z;
+        maxGlideForce = glideForceMagnitude;
     }
 
     // Update is called once per frame
@@ -63,7 +65,7 @@ public class PlayerController : MonoBehaviour
                 {
                     // Overwrites glideForceMagnitude, rising from -2 in steps of 0.05 per frame.
                     // It ends on the last step at or below the target.
-                    StartCoroutine(GlideForceRampUp(-2f, glideForceMagnitude));
+                    StartCoroutine(GlideForceRampUp(-2f, maxGlideForce));
                     playerSprite.GetComponent<TrailRenderer>().startColor = glideScarfColor;
                     playerSprite.GetComponent<TrailRenderer>().endColor = glideScarfColor;
                 }
@@ -167,6 +169,8 @@ public class PlayerController : MonoBehaviour
 
     void OnCollisionStay2D(Collision2D collision)
     {
+        if (isDead || hasWon) return;
+
         if (collision.gameObject.CompareTag("Floor"))
         {
             // Recorded for inspection only.

@@ -1,5 +1,4 @@
 // The twelve jobs, then the rules they rest on, on the example's scene. The engine's state is shared: no parallel runs.
-using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -62,7 +61,8 @@ public class JobTests
         Assert.True(Velocity.y - fall > -150 * 0.02f * 9.81f + 1f);
         Assert.True(Glide < glide);
         Assert.Equal(Player.glideScarfColor, Scarf);
-        Play("200");
+        Play("", "right", "200");
+        Assert.Equal(8f, Player.glideForceMagnitude, 0.1f);
         Assert.Equal(Color.white, Scarf);
         Assert.Equal(0f, Player.UIGlideBar.GetComponent<CanvasGroup>().alpha, 0.02f);
     }
